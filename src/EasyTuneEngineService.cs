@@ -578,7 +578,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(OverclockAdvancedControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_overclockAdvancedMgr = new OverclockAdvancedControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_overclockAdvancedMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of OverclockAdvancedControlWrapper type is published at {0}.", objRef.URI);
@@ -610,7 +609,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(OverclockBasicControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_overclockBasicMgr = new OverclockBasicControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_overclockBasicMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of OverclockBasicControlWrapper type is published at {0}.", objRef.URI);
@@ -643,7 +641,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(QuickBoostControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_quickBoostMgr = new QuickBoostControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_quickBoostMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of QuickBoostControlWrapper type is published at {0}.", objRef.URI);
@@ -677,7 +674,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(QuickBoostControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_quickBoostMgr = new QuickBoostControlWrapper(m_overclockBasicMgr, m_overclockAdvancedMgr);
                 ObjRef objRef = RemotingServices.Marshal(m_quickBoostMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of QuickBoostControlWrapper type is published at {0}.", objRef.URI);
@@ -721,7 +717,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(MemoryTimingControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_memoryTimingMgr = new MemoryTimingControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_memoryTimingMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of MemoryTimingControlWrapper type is published at {0}.", objRef.URI);
@@ -753,7 +748,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(PowerProtectionControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_powerProtectionMgr = new PowerProtectionControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_powerProtectionMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of PowerProtectionControlWrapper type is published at {0}.", objRef.URI);
@@ -785,7 +779,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(FanControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_fanManager = new FanControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_fanManager, strRemoteObjectURI);
                 Console.WriteLine("An instance of FanControlWrapper type is published at {0}.", objRef.URI);
@@ -817,7 +810,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(SmartGuardianFanControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_smartGuardianFanManager = new SmartGuardianFanControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_smartGuardianFanManager, strRemoteObjectURI);
                 Console.WriteLine("An instance of SmartGuardianFanControlWrapper type is published at {0}.", objRef.URI);
@@ -849,7 +841,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(FanSwitchControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_fanSwitchMgr = new FanSwitchControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_fanSwitchMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of FanSwitchControlWrapper type is published at {0}.", objRef.URI);
@@ -881,7 +872,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(SmartFanEmbeddedControlSwitchWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_smartFanEmbeddedControlSwitch = new SmartFanEmbeddedControlSwitchWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_smartFanEmbeddedControlSwitch, strRemoteObjectURI);
                 Console.WriteLine("An instance of SmartFanEmbeddedControlSwitchWrapper type is published at {0}.", objRef.URI);
@@ -913,7 +903,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(HardwareMonitorControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_hardwareMonitorMgr = new HardwareMonitorControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_hardwareMonitorMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of HardwareMonitorControlWrapper type is published at {0}.", objRef.URI);
@@ -945,7 +934,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(SystemInfoControlWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_systemInfoMgr = new SystemInfoControlWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_systemInfoMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of SystemInfoControlWrapper type is published at {0}.", objRef.URI);
@@ -977,7 +965,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(PowerSupplyManagementWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_powerSupplyMgr = new PowerSupplyManagementWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_powerSupplyMgr, strRemoteObjectURI);
                 Console.WriteLine("An instance of PowerSupplyManagementWrapper type is published at {0}.", objRef.URI);
@@ -1009,7 +996,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(AutoFanStopManagementWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_autoFanStopManager = new AutoFanStopManagementWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_autoFanStopManager, strRemoteObjectURI);
                 Console.WriteLine("An instance of AutoFanStopManagementWrapper type is published at {0}.", objRef.URI);
@@ -1041,7 +1027,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(HighAmperageFanHeaderManagementWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_highAmperageFanHeaderManager = new HighAmperageFanHeaderManagementWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_highAmperageFanHeaderManager, strRemoteObjectURI);
                 Console.WriteLine("An instance of HighAmperageFanHeaderManagementWrapper type is published at {0}.", objRef.URI);
@@ -1073,7 +1058,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(SmartGuardianFanControlCoordinateSystemWrapper), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_smartGuardianFanCoordinateSystemManager = new SmartGuardianFanControlCoordinateSystemWrapper();
                 ObjRef objRef = RemotingServices.Marshal(m_smartGuardianFanCoordinateSystemManager, strRemoteObjectURI);
                 Console.WriteLine("An instance of SmartGuardianFanControlCoordinateSystemWrapper type is published at {0}.", objRef.URI);
@@ -1617,7 +1601,6 @@ namespace EasyTuneEngineService
 
             try
             {
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(Norrano.Engine.Remoting.ServiceProcess.EngineServiceProcess), strRemoteObjectURI, WellKnownObjectMode.Singleton);
                 m_engineServiceProcessManager = new Norrano.Engine.Remoting.ServiceProcess.EngineServiceProcess();
                 ObjRef objRef = RemotingServices.Marshal(m_engineServiceProcessManager, strRemoteObjectURI);
                 Console.WriteLine("An instance of EngineServiceProcess type is published at {0}.", objRef.URI);

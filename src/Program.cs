@@ -8,9 +8,9 @@ namespace EasyTuneEngineService
     using System.Configuration.Install;
     using Norrano.Engine.Remoting;
     using Norrano.EnvironmentControl;
-    using EasyTuneEngineService.Preferences;
+    using global::EasyTuneEngineService.Preferences;
     using Norrano.EasyTune.Remoting;
-    using EasyTuneEngineService.Operations;
+    using global::EasyTuneEngineService.Operations;
     using Norrano.ComputerSystemHardware.BIOS.EasyMethods;
 
     internal static class Program
