@@ -8,6 +8,12 @@ namespace EasyTuneEngineService.Tests
     using System.Runtime.Remoting.Channels;
     using System.Runtime.Remoting.Channels.Ipc;
     using System.Threading;
+    using Norrano.EasyTune.Common.Overclock.QuickBoost;
+    using Norrano.EasyTune.Remoting.Overclock;
+    using Norrano.Processor;
+    using Norrano.SystemManagement;
+    using Norrano.WmiAcpi;
+    using Norrano.WmiAcpi.Overclock.Management.Buttons;
 
     /// <summary>Runs the built service under mono-service, the way the README starts it.</summary>
     internal sealed class ServiceRunner : IDisposable
@@ -79,6 +85,19 @@ namespace EasyTuneEngineService.Tests
                 }
             }
             return Activator.GetObject(typeof(MarshalByRefObject), "ipc://NorranoEngine/" + uri).ToString();
+        }
+
+        /// <summary>Sets the board state that the tests change back to the stand-ins' board.</summary>
+        public static void ResetBoard()
+        {
+            ProcessorInterpretor.Vendor = ProcessorVendors.Intel;
+            ACPIMethodSelection.MethodType = ACPIMethodTypes.StandardA;
+            OverclockButtonManagementBase.Supported = true;
+            OverclockButtonManagementBase.BoardModeWriter = null;
+            QuickBoostControlWrapper.Supported = true;
+            QuickBoostControlWrapper.RealTime = false;
+            QuickBoostControlWrapper.AppliedLevel = QuickBoostLevels.Normal;
+            QuickBoostGraphicsSynchronization.Level = QuickBoostGraphicsLevels.Normal;
         }
 
         /// <summary>Calls a member of the service that no client reaches.</summary>
