@@ -1,6 +1,7 @@
 // Replacement for the maker's registry helpers, over Microsoft.Win32.RegistryKey.
 namespace Norrano.WinRegistry
 {
+    using System;
     using Microsoft.Win32;
 
     public class RegistryKeyHandle
@@ -65,8 +66,13 @@ namespace Norrano.WinRegistry
             }
         }
 
+        /// <summary>
+        /// Doubled backslashes name the same key, as .NET Framework's RegistryKey takes them; Mono's
+        /// would keep a second, unsynchronised copy of the key for such a name.
+        /// </summary>
         private RegistryKey Open(RegistryHive hive, string subkey, bool create)
         {
+            subkey = string.Join(@"\", subkey.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries));
             using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, m_view))
             {
                 return create ? baseKey.CreateSubKey(subkey) : baseKey.OpenSubKey(subkey);

@@ -3,6 +3,9 @@ namespace EasyTuneEngineService.Tests
     using System;
     using System.IO;
     using System.Linq;
+    using Microsoft.Win32;
+    using Norrano.EasyTune.EasyFunctions;
+    using Norrano.EasyTune.EasyFunctions.InputOutput;
     using Norrano.EasyTune.Common.Overclock.QuickBoost;
     using Norrano.EasyTune.Remoting.Overclock;
     using Norrano.WmiAcpi.Overclock.Buttons;
@@ -15,8 +18,18 @@ namespace EasyTuneEngineService.Tests
         public RunningService()
         {
             ServiceRunner.ResetBoard();
+            File.Delete(Path.Combine(this.Folder, HardwareAid.FileName));
+            File.WriteAllText(Path.Combine(this.Folder, "spddump.exe"), string.Empty);
+            File.WriteAllText(Path.Combine(this.Folder, "SPD_Dump.XML"), "<stale/>");
+            EasyFunctionAddressManagement.Addresses["QuickBoost"] = 0xFED40010;
             this.Service = new EasyTuneEngineService();
             ServiceRunner.Invoke(this.Service, "OnStart", (object)new string[0]);
+            File.Delete(Path.Combine(this.Folder, "spddump.exe"));
+        }
+
+        public string Folder
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory; }
         }
 
         public EasyTuneEngineService Service { get; private set; }
@@ -29,14 +42,32 @@ namespace EasyTuneEngineService.Tests
 
     public class RunningServiceTests : IClassFixture<RunningService>
     {
-        public RunningServiceTests()
+        private readonly RunningService m_running;
+
+        public RunningServiceTests(RunningService running)
         {
+            m_running = running;
             ServiceRunner.ResetBoard();
         }
 
         private static T Client<T>(string uri)
         {
             return (T)Activator.GetObject(typeof(T), "ipc://NorranoEngine/" + uri);
+        }
+
+        [Fact]
+        public void FirstStartWritesTheHardwareRecordAndStartUpFiles()
+        {
+            Assert.Equal(new[] { "Intel", "000906EA", "F1", "Sample Board A1", "36" },
+                File.ReadAllLines(Path.Combine(m_running.Folder, HardwareAid.FileName)));
+            foreach (string product in new[] { "EasyTune", "ThermalConsole" })
+            {
+                Assert.Equal(0, Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Norrano\" + product, HardwareAid.DifferentValueName, null));
+            }
+
+            Assert.False(File.Exists(Path.Combine(m_running.Folder, "SPD_Dump.XML")));
+            Assert.Equal(new[] { "QuickBoost=0xFED40010" },
+                File.ReadAllLines(Path.Combine(m_running.Folder, EasyFunctionAddressManagement.FileName)));
         }
 
         [Fact]
