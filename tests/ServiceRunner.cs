@@ -77,12 +77,9 @@ namespace EasyTuneEngineService.Tests
         /// <summary>A remote call to the object published at the URI: it answers with its type's name.</summary>
         public static string Call(string uri)
         {
-            lock (Uris)
+            if (ChannelServices.GetChannel("test client") == null)
             {
-                if (ChannelServices.GetChannel("test client") == null)
-                {
-                    ChannelServices.RegisterChannel(new IpcClientChannel("test client", new BinaryClientFormatterSinkProvider()), false);
-                }
+                ChannelServices.RegisterChannel(new IpcClientChannel("test client", new BinaryClientFormatterSinkProvider()), false);
             }
             return Activator.GetObject(typeof(MarshalByRefObject), "ipc://NorranoEngine/" + uri).ToString();
         }
@@ -120,6 +117,7 @@ namespace EasyTuneEngineService.Tests
             {
                 Process.Start("kill", "-TERM " + m_process.Id).WaitForExit();
                 m_process.WaitForExit(20000);
+                Directory.Delete(m_folder, true);
             }
         }
     }

@@ -156,6 +156,7 @@ namespace EasyTuneEngineService.Tests
                 Motherboard.BoardModel = "Sample Board A1";
                 Motherboard.BoardBiosVersion = "F1";
                 Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+                Directory.Delete(folder, true);
             }
         }
 
