@@ -50,11 +50,6 @@ namespace EasyTuneEngineService.Tests
             ServiceRunner.ResetBoard();
         }
 
-        private static T Client<T>(string uri)
-        {
-            return (T)Activator.GetObject(typeof(T), "ipc://NorranoEngine/" + uri);
-        }
-
         [Fact]
         public void FirstStartWritesTheHardwareRecordAndStartUpFiles()
         {
@@ -73,9 +68,9 @@ namespace EasyTuneEngineService.Tests
         [Fact]
         public void LevelChangeRefreshesOverclockObjectsAndWritesEcoTurboButtons()
         {
-            QuickBoostControlWrapper quickBoost = Client<QuickBoostControlWrapper>("EasyTune/QuickBoost");
+            QuickBoostControlWrapper quickBoost = ServiceRunner.Client<QuickBoostControlWrapper>("EasyTune/QuickBoost");
             OverclockDataWrapper[] overclocks = new[] { "EasyTune/OverclockAdvanced", "EasyTune/OverclockBasic", "EasyTune/PowerProtection" }
-                .Select(Client<OverclockDataWrapper>).ToArray();
+                .Select(ServiceRunner.Client<OverclockDataWrapper>).ToArray();
             Array.ForEach(overclocks, overclock => overclock.Clear());
 
             quickBoost.SetLevel(QuickBoostLevels.Quiet);
@@ -92,7 +87,7 @@ namespace EasyTuneEngineService.Tests
         [Fact]
         public void SmartBoostKeepsSystemAndGraphicsLevelsMatched()
         {
-            QuickBoostControlWrapper quickBoost = Client<QuickBoostControlWrapper>("EasyTune/QuickBoost");
+            QuickBoostControlWrapper quickBoost = ServiceRunner.Client<QuickBoostControlWrapper>("EasyTune/QuickBoost");
             QuickBoostGraphicsLevels graphicsLevel;
 
             using (QuickBoostGraphicsSynchronization graphics = new QuickBoostGraphicsSynchronization())

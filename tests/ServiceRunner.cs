@@ -74,14 +74,20 @@ namespace EasyTuneEngineService.Tests
             }
         }
 
-        /// <summary>A remote call to the object published at the URI: it answers with its type's name.</summary>
-        public static string Call(string uri)
+        /// <summary>A client's proxy for the object published at the URI.</summary>
+        public static T Client<T>(string uri)
         {
             if (ChannelServices.GetChannel("test client") == null)
             {
                 ChannelServices.RegisterChannel(new IpcClientChannel("test client", new BinaryClientFormatterSinkProvider()), false);
             }
-            return Activator.GetObject(typeof(MarshalByRefObject), "ipc://NorranoEngine/" + uri).ToString();
+            return (T)Activator.GetObject(typeof(T), "ipc://NorranoEngine/" + uri);
+        }
+
+        /// <summary>A remote call to the object published at the URI: it answers with its type's name.</summary>
+        public static string Call(string uri)
+        {
+            return Client<MarshalByRefObject>(uri).ToString();
         }
 
         /// <summary>Sets the board state that the tests change back to the stand-ins' board.</summary>
