@@ -1533,9 +1533,9 @@ namespace EasyTuneEngineService
                 BinaryServerFormatterSinkProvider SourProvider = new BinaryServerFormatterSinkProvider();
                 SourProvider.TypeFilterLevel = TypeFilterLevel.Low;
                 BinaryClientFormatterSinkProvider client_provider = new BinaryClientFormatterSinkProvider();
-                NTAccount everyone = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null).Translate(typeof(System.Security.Principal.NTAccount)) as NTAccount;
+                NTAccount administrators = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid, null).Translate(typeof(System.Security.Principal.NTAccount)) as NTAccount;
                 Dictionary<string, string> p = new Dictionary<string, string>();
-                p.Add(STR_IPC_KEY_AUTHORIZED_GROUP, everyone.Value);
+                p.Add(STR_IPC_KEY_AUTHORIZED_GROUP, administrators.Value);
                 p.Add(STR_IPC_KEY_PORT_NAME, STR_IPC_PORT_NAME);
                 p.Add(STR_IPC_KEY_EXCLUSIVE_ADDRESS_USE, STR_IPC_VALUE_FALSE);
                 p.Add(STR_IPC_KEY_NAME, STR_IPC_VALUE_NAME);
