@@ -1331,7 +1331,7 @@ namespace EasyTuneEngineService
                     aidFiles.Create(strProcessorVendor, uiProcessorSignature, motherboard_.BiosVersion,
                         motherboard_.Model);
                 }
-                aidFiles.WriteDifferent("EasyTune", false);
+                aidFiles.WriteDifferent(REG_SUBKEY_DEFAULT_ROOT_FOLDER_EASYTUNE, false);
                 aidFiles.WriteDifferent(REG_SUBKEY_DEFAULT_ROOT_FOLDER_SIV, false);
                 return;
             }
@@ -1340,7 +1340,7 @@ namespace EasyTuneEngineService
             {
                 aidFiles.Write(strProcessorVendor, uiProcessorSignature, motherboard_.BiosVersion,
                     motherboard_.Model, lisProcessorDefaultRatio.ToArray());
-                aidFiles.WriteDifferent("EasyTune", true);
+                aidFiles.WriteDifferent(REG_SUBKEY_DEFAULT_ROOT_FOLDER_EASYTUNE, true);
                 aidFiles.WriteDifferent(REG_SUBKEY_DEFAULT_ROOT_FOLDER_SIV, true);
                 return;
             }
@@ -1352,7 +1352,7 @@ namespace EasyTuneEngineService
                 {
                     aidFiles.Write(strProcessorVendor, uiProcessorSignature, motherboard_.BiosVersion,
                         motherboard_.Model, lisProcessorDefaultRatio.ToArray());
-                    aidFiles.WriteDifferent("EasyTune", true);
+                    aidFiles.WriteDifferent(REG_SUBKEY_DEFAULT_ROOT_FOLDER_EASYTUNE, true);
                     aidFiles.WriteDifferent(REG_SUBKEY_DEFAULT_ROOT_FOLDER_SIV, true);
                     return;
                 }
@@ -1364,7 +1364,7 @@ namespace EasyTuneEngineService
                 {
                     aidFiles.Write(strProcessorVendor, uiProcessorSignature, motherboard_.BiosVersion,
                         motherboard_.Model);
-                    aidFiles.WriteDifferent("EasyTune", true);
+                    aidFiles.WriteDifferent(REG_SUBKEY_DEFAULT_ROOT_FOLDER_EASYTUNE, true);
                     aidFiles.WriteDifferent(REG_SUBKEY_DEFAULT_ROOT_FOLDER_SIV, true);
                     return;
                 }
