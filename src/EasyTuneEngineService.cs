@@ -563,7 +563,6 @@ namespace EasyTuneEngineService
         private bool InitOverlockAdvancedModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_OVERCLOCK_ADVANCED;
 
             if (m_overclockAdvancedMgr != null)
             {
@@ -579,7 +578,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_overclockAdvancedMgr = new OverclockAdvancedControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_overclockAdvancedMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_overclockAdvancedMgr, STR_OBJECT_URI_OVERCLOCK_ADVANCED);
                 Console.WriteLine("An instance of OverclockAdvancedControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -594,7 +593,6 @@ namespace EasyTuneEngineService
         private bool InitOverlockBasicModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_OVERCLOCK_BASIC;
 
             if (m_overclockBasicMgr != null)
             {
@@ -610,7 +608,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_overclockBasicMgr = new OverclockBasicControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_overclockBasicMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_overclockBasicMgr, STR_OBJECT_URI_OVERCLOCK_BASIC);
                 Console.WriteLine("An instance of OverclockBasicControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -626,7 +624,6 @@ namespace EasyTuneEngineService
         private bool InitQuickBoostModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_QUICKBOOST;
 
             if (m_quickBoostMgr != null)
             {
@@ -642,7 +639,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_quickBoostMgr = new QuickBoostControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_quickBoostMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_quickBoostMgr, STR_OBJECT_URI_QUICKBOOST);
                 Console.WriteLine("An instance of QuickBoostControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
 
@@ -659,7 +656,6 @@ namespace EasyTuneEngineService
         private bool InitQuickBoostModuleEx()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_QUICKBOOST;
 
             if (m_quickBoostMgr != null)
             {
@@ -675,7 +671,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_quickBoostMgr = new QuickBoostControlWrapper(m_overclockBasicMgr, m_overclockAdvancedMgr);
-                ObjRef objRef = RemotingServices.Marshal(m_quickBoostMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_quickBoostMgr, STR_OBJECT_URI_QUICKBOOST);
                 Console.WriteLine("An instance of QuickBoostControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
 
@@ -702,7 +698,6 @@ namespace EasyTuneEngineService
         private bool InitMemoryTimingModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_MEMORYTIMING;
 
             if (m_memoryTimingMgr != null)
             {
@@ -718,7 +713,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_memoryTimingMgr = new MemoryTimingControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_memoryTimingMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_memoryTimingMgr, STR_OBJECT_URI_MEMORYTIMING);
                 Console.WriteLine("An instance of MemoryTimingControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -733,7 +728,6 @@ namespace EasyTuneEngineService
         private bool InitPowerProtectionModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_POWER_PROTECTION;
 
             if (m_powerProtectionMgr != null)
             {
@@ -749,7 +743,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_powerProtectionMgr = new PowerProtectionControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_powerProtectionMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_powerProtectionMgr, STR_OBJECT_URI_POWER_PROTECTION);
                 Console.WriteLine("An instance of PowerProtectionControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -764,7 +758,6 @@ namespace EasyTuneEngineService
         private bool InitFanControlModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_FAN_CONTROL;
 
             if (m_fanManager != null)
             {
@@ -780,7 +773,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_fanManager = new FanControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_fanManager, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_fanManager, STR_OBJECT_URI_FAN_CONTROL);
                 Console.WriteLine("An instance of FanControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -795,7 +788,6 @@ namespace EasyTuneEngineService
         private bool InitSmartGuardianFanControlModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_SMART_GUARDIAN_FAN_CONTROL;
 
             if (m_smartGuardianFanManager != null)
             {
@@ -811,7 +803,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_smartGuardianFanManager = new SmartGuardianFanControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_smartGuardianFanManager, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_smartGuardianFanManager, STR_OBJECT_URI_SMART_GUARDIAN_FAN_CONTROL);
                 Console.WriteLine("An instance of SmartGuardianFanControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -826,7 +818,6 @@ namespace EasyTuneEngineService
         private bool InitFanSwitchControlModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_FAN_SWITCH_CONTROL;
 
             if (m_fanSwitchMgr != null)
             {
@@ -842,7 +833,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_fanSwitchMgr = new FanSwitchControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_fanSwitchMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_fanSwitchMgr, STR_OBJECT_URI_FAN_SWITCH_CONTROL);
                 Console.WriteLine("An instance of FanSwitchControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -857,7 +848,6 @@ namespace EasyTuneEngineService
         private bool InitSmartFanEmbeddedControlSwitchModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_SMART_FAN_EMBEDDED_CONTROL_SWITCH;
 
             if (m_smartFanEmbeddedControlSwitch != null)
             {
@@ -873,7 +863,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_smartFanEmbeddedControlSwitch = new SmartFanEmbeddedControlSwitchWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_smartFanEmbeddedControlSwitch, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_smartFanEmbeddedControlSwitch, STR_OBJECT_URI_SMART_FAN_EMBEDDED_CONTROL_SWITCH);
                 Console.WriteLine("An instance of SmartFanEmbeddedControlSwitchWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -888,7 +878,6 @@ namespace EasyTuneEngineService
         private bool InitHardwareMonitorModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_HARDWARE_MONITOR;
 
             if (m_hardwareMonitorMgr != null)
             {
@@ -904,7 +893,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_hardwareMonitorMgr = new HardwareMonitorControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_hardwareMonitorMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_hardwareMonitorMgr, STR_OBJECT_URI_HARDWARE_MONITOR);
                 Console.WriteLine("An instance of HardwareMonitorControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -919,7 +908,6 @@ namespace EasyTuneEngineService
         private bool InitSystemInfoModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_SYSTEM_INFO;
 
             if (m_systemInfoMgr != null)
             {
@@ -935,7 +923,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_systemInfoMgr = new SystemInfoControlWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_systemInfoMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_systemInfoMgr, STR_OBJECT_URI_SYSTEM_INFO);
                 Console.WriteLine("An instance of SystemInfoControlWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -950,7 +938,6 @@ namespace EasyTuneEngineService
         private bool InitPowerSupplyManagementModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_POWER_SUPPLY_MANAGEMENT;
 
             if (m_powerSupplyMgr != null)
             {
@@ -966,7 +953,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_powerSupplyMgr = new PowerSupplyManagementWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_powerSupplyMgr, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_powerSupplyMgr, STR_OBJECT_URI_POWER_SUPPLY_MANAGEMENT);
                 Console.WriteLine("An instance of PowerSupplyManagementWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -981,7 +968,6 @@ namespace EasyTuneEngineService
         private bool InitAutoFanStopManagementModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_ZERO_RPM_FAN_MODE_MANAGEMENT;
 
             if (m_autoFanStopManager != null)
             {
@@ -997,7 +983,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_autoFanStopManager = new AutoFanStopManagementWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_autoFanStopManager, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_autoFanStopManager, STR_OBJECT_URI_ZERO_RPM_FAN_MODE_MANAGEMENT);
                 Console.WriteLine("An instance of AutoFanStopManagementWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -1012,7 +998,6 @@ namespace EasyTuneEngineService
         private bool InitHighAmperageFanHeaderManagementModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_HIGH_AMP_FAN_HEADER_MANAGEMENT;
 
             if (m_highAmperageFanHeaderManager != null)
             {
@@ -1028,7 +1013,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_highAmperageFanHeaderManager = new HighAmperageFanHeaderManagementWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_highAmperageFanHeaderManager, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_highAmperageFanHeaderManager, STR_OBJECT_URI_HIGH_AMP_FAN_HEADER_MANAGEMENT);
                 Console.WriteLine("An instance of HighAmperageFanHeaderManagementWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -1043,7 +1028,6 @@ namespace EasyTuneEngineService
         private bool InitSmartGuardianFanControlCoordinateSystemModule()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_SMART_GUARDIAN_FAN_CONTROL_COORDINATE_SYSTEM;
 
             if (m_smartGuardianFanCoordinateSystemManager != null)
             {
@@ -1059,7 +1043,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_smartGuardianFanCoordinateSystemManager = new SmartGuardianFanControlCoordinateSystemWrapper();
-                ObjRef objRef = RemotingServices.Marshal(m_smartGuardianFanCoordinateSystemManager, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_smartGuardianFanCoordinateSystemManager, STR_OBJECT_URI_SMART_GUARDIAN_FAN_CONTROL_COORDINATE_SYSTEM);
                 Console.WriteLine("An instance of SmartGuardianFanControlCoordinateSystemWrapper type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -1586,7 +1570,6 @@ namespace EasyTuneEngineService
         private bool InitEngineServiceProcess()
         {
             bool bResult = false;
-            string strRemoteObjectURI = STR_OBJECT_URI_ENGINE_SERVICE_PROCESS;
 
             if (m_engineServiceProcessManager != null)
             {
@@ -1602,7 +1585,7 @@ namespace EasyTuneEngineService
             try
             {
                 m_engineServiceProcessManager = new Norrano.Engine.Remoting.ServiceProcess.EngineServiceProcess();
-                ObjRef objRef = RemotingServices.Marshal(m_engineServiceProcessManager, strRemoteObjectURI);
+                ObjRef objRef = RemotingServices.Marshal(m_engineServiceProcessManager, STR_OBJECT_URI_ENGINE_SERVICE_PROCESS);
                 Console.WriteLine("An instance of EngineServiceProcess type is published at {0}.", objRef.URI);
                 bResult = true;
             }
@@ -1616,19 +1599,17 @@ namespace EasyTuneEngineService
 
         private void HandleThread4SpdDump()
         {
-            string strSpddumpExe = STR_EXE_SPDDUMP;
-            string strXmlSpddump = STR_XML_SPDDUMP;
             string foundFileHad = string.Empty;
 
             try
             {
-                AppProcess spddumpProcess = new AppProcess(strSpddumpExe);
+                AppProcess spddumpProcess = new AppProcess(STR_EXE_SPDDUMP);
                 if (spddumpProcess.Exists == false)
                 {
                     return;
                 }
 
-                foundFileHad = Path.Combine(WorkingDirectory.GetCurrentDirectory(true), strXmlSpddump);
+                foundFileHad = Path.Combine(WorkingDirectory.GetCurrentDirectory(true), STR_XML_SPDDUMP);
                 if (File.Exists(foundFileHad))
                 {
                     File.Delete(foundFileHad);
@@ -1764,18 +1745,17 @@ namespace EasyTuneEngineService
 
             RegistryKeyHandle m_RegistryWpp = new RegistryKeyHandle(Microsoft.Win32.RegistryView.Default);
 
-            string registryKeyPath = REG_COREISOLATION_KEY;
             string registryValueName = "Enabled";
             uint registryValueData = 0x00;
 
-            if (!m_RegistryWpp.IsSubkeyExist(Microsoft.Win32.RegistryHive.LocalMachine, registryKeyPath))
+            if (!m_RegistryWpp.IsSubkeyExist(Microsoft.Win32.RegistryHive.LocalMachine, REG_COREISOLATION_KEY))
             {
                 return bresult;
             }
 
             try
             {
-                m_RegistryWpp.ReadDwordValue(Microsoft.Win32.RegistryHive.LocalMachine, registryKeyPath, registryValueName, out registryValueData);
+                m_RegistryWpp.ReadDwordValue(Microsoft.Win32.RegistryHive.LocalMachine, REG_COREISOLATION_KEY, registryValueName, out registryValueData);
                 bresult = (0x00 != registryValueData);
 
                 if (bresult)
