@@ -1514,16 +1514,16 @@ namespace EasyTuneEngineService
 
             try
             {
-                BinaryServerFormatterSinkProvider SourProvider = new BinaryServerFormatterSinkProvider();
-                SourProvider.TypeFilterLevel = TypeFilterLevel.Low;
-                BinaryClientFormatterSinkProvider client_provider = new BinaryClientFormatterSinkProvider();
+                BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
+                serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
+                BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
                 NTAccount administrators = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid, null).Translate(typeof(System.Security.Principal.NTAccount)) as NTAccount;
-                Dictionary<string, string> p = new Dictionary<string, string>();
-                p.Add(STR_IPC_KEY_AUTHORIZED_GROUP, administrators.Value);
-                p.Add(STR_IPC_KEY_PORT_NAME, STR_IPC_PORT_NAME);
-                p.Add(STR_IPC_KEY_EXCLUSIVE_ADDRESS_USE, STR_IPC_VALUE_FALSE);
-                p.Add(STR_IPC_KEY_NAME, STR_IPC_VALUE_NAME);
-                m_ipcServer = new IpcChannel(p, client_provider, SourProvider);
+                Dictionary<string, string> properties = new Dictionary<string, string>();
+                properties.Add(STR_IPC_KEY_AUTHORIZED_GROUP, administrators.Value);
+                properties.Add(STR_IPC_KEY_PORT_NAME, STR_IPC_PORT_NAME);
+                properties.Add(STR_IPC_KEY_EXCLUSIVE_ADDRESS_USE, STR_IPC_VALUE_FALSE);
+                properties.Add(STR_IPC_KEY_NAME, STR_IPC_VALUE_NAME);
+                m_ipcServer = new IpcChannel(properties, clientProvider, serverProvider);
                 ChannelServices.RegisterChannel(m_ipcServer, false);
                 result_ = true;
             }
@@ -1551,13 +1551,13 @@ namespace EasyTuneEngineService
 
         private void ReportStatus(ServiceState dwCurrentState, uint dwWin32ExitCode, uint dwWaitHint)
         {
-            ServiceStatus m_serviceStatus = new ServiceStatus();
+            ServiceStatus serviceStatus = new ServiceStatus();
 
-            m_serviceStatus.dwCurrentState = dwCurrentState;
-            m_serviceStatus.dwWin32ExitCode = dwWin32ExitCode;
-            m_serviceStatus.dwWaitHint = dwWaitHint;
+            serviceStatus.dwCurrentState = dwCurrentState;
+            serviceStatus.dwWin32ExitCode = dwWin32ExitCode;
+            serviceStatus.dwWaitHint = dwWaitHint;
 
-            SetServiceStatus(ServiceHandle, ref m_serviceStatus);
+            SetServiceStatus(ServiceHandle, ref serviceStatus);
         }
         #endregion EasyTuneEngineService methods
 
@@ -1599,7 +1599,7 @@ namespace EasyTuneEngineService
 
         private void HandleThread4SpdDump()
         {
-            string foundFileHad = string.Empty;
+            string spdDumpXmlPath = string.Empty;
 
             try
             {
@@ -1609,10 +1609,10 @@ namespace EasyTuneEngineService
                     return;
                 }
 
-                foundFileHad = Path.Combine(WorkingDirectory.GetCurrentDirectory(true), STR_XML_SPDDUMP);
-                if (File.Exists(foundFileHad))
+                spdDumpXmlPath = Path.Combine(WorkingDirectory.GetCurrentDirectory(true), STR_XML_SPDDUMP);
+                if (File.Exists(spdDumpXmlPath))
                 {
-                    File.Delete(foundFileHad);
+                    File.Delete(spdDumpXmlPath);
                 }
             }
             catch (Exception ex)
@@ -1743,28 +1743,28 @@ namespace EasyTuneEngineService
         {
             bool bresult = false;
 
-            RegistryKeyHandle m_RegistryWpp = new RegistryKeyHandle(Microsoft.Win32.RegistryView.Default);
+            RegistryKeyHandle registryKeyHandle = new RegistryKeyHandle(Microsoft.Win32.RegistryView.Default);
 
             string registryValueName = "Enabled";
             uint registryValueData = 0x00;
 
-            if (!m_RegistryWpp.IsSubkeyExist(Microsoft.Win32.RegistryHive.LocalMachine, REG_COREISOLATION_KEY))
+            if (!registryKeyHandle.IsSubkeyExist(Microsoft.Win32.RegistryHive.LocalMachine, REG_COREISOLATION_KEY))
             {
                 return bresult;
             }
 
             try
             {
-                m_RegistryWpp.ReadDwordValue(Microsoft.Win32.RegistryHive.LocalMachine, REG_COREISOLATION_KEY, registryValueName, out registryValueData);
+                registryKeyHandle.ReadDwordValue(Microsoft.Win32.RegistryHive.LocalMachine, REG_COREISOLATION_KEY, registryValueName, out registryValueData);
                 bresult = (0x00 != registryValueData);
 
                 if (bresult)
                 {
-                    m_RegistryWpp.WriteDwordValue(Microsoft.Win32.RegistryHive.LocalMachine, REG_EASYTUNE_KEY, REG_ENABLCOREISOLATION, 1);
+                    registryKeyHandle.WriteDwordValue(Microsoft.Win32.RegistryHive.LocalMachine, REG_EASYTUNE_KEY, REG_ENABLCOREISOLATION, 1);
                 }
                 else
                 {
-                    m_RegistryWpp.WriteDwordValue(Microsoft.Win32.RegistryHive.LocalMachine, REG_EASYTUNE_KEY, REG_ENABLCOREISOLATION, 0);
+                    registryKeyHandle.WriteDwordValue(Microsoft.Win32.RegistryHive.LocalMachine, REG_EASYTUNE_KEY, REG_ENABLCOREISOLATION, 0);
                 }
 
             }
