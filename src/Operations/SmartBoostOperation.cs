@@ -77,12 +77,12 @@ namespace EasyTuneEngineService.Operations
                         // Removing a newly built delegate works because delegates compare equal by
                         // target and method.
                         m_quickBoostMgr.LevelChanged -= new QuickBoostLevelChangedEventHandler(QuickBoostControlWrapper_LevelChanged);
+                        // The wrapper is only unsubscribed, not disposed; it comes from the
+                        // constructor argument.
                     }
                     if (m_graphicsSyncMgr != null)
                     {
                         m_graphicsSyncMgr.LevelChanged -= new EventHandler(GraphicsSynchronization_LevelChanged);
-                        // The wrapper is only unsubscribed, not disposed; it comes from the
-                        // constructor argument.
                         m_graphicsSyncMgr.Dispose();
                     }
                 }
